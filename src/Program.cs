@@ -1,13 +1,8 @@
 using System;
 using System.Drawing;
 using System.IO;
-using System.IO.Pipes;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using Windows.Graphics.Imaging;
-using Windows.Media.Ocr;
-using Windows.Storage;
 
 static class Program {
     [DllImport("user32.dll")] static extern bool SetProcessDPIAware();
