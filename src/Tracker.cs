@@ -74,7 +74,6 @@ sealed class Tracker : Form {
                 if (selector.ShowDialog(this) == DialogResult.OK) { region = selector.Selection; timer.Start(); }
         };
         timer.Tick += async (sender, e) => { timer.Stop(); await Read(); timer.Start(); };
-        if (frame != null) timer.Start();
         var panel = new FlowLayoutPanel { AutoSize = true, Padding = new Padding(8) };
         panel.Controls.AddRange(new Control[] {
             choose, new Label { Text = "목표 %", AutoSize = true }, goal,
