@@ -26,11 +26,14 @@ sealed class Tracker : Form {
     // The panel shows points*100/total rounded down, so the goal is reached at total*percent/100 rounded up.
     public static int GoalPoints(int total, int percent) => (int)(((long)total * percent + 99) / 100);
 
+    // Rounded down, as the panel shows it.
+    static long Percent(int points, int total) => (long)points * 100 / total;
+
     public static int[] Parse(string text) {
         Match match = Score.Match(text);
         if (!match.Success) return null;
         int points = int.Parse(match.Groups[1].Value), total = int.Parse(match.Groups[2].Value);
-        if (total == 0 || (long)points * 100 / total != int.Parse(match.Groups[3].Value)) return null;
+        if (total == 0 || Percent(points, total) != int.Parse(match.Groups[3].Value)) return null;
         return new[] { points, total };
     }
 
@@ -91,7 +94,7 @@ sealed class Tracker : Form {
         } finally { if (frame == null) shot.Dispose(); }
         if (score == null) { status.Text = "숙련치를 읽지 못했습니다."; return; }
         int target = GoalPoints(score[1], (int)goal.Value), left = Math.Max(0, target - score[0]);
-        status.Text = $"{score[0]}/{score[1]} ({(long)score[0] * 100 / score[1]}%)\n" +
+        status.Text = $"{score[0]}/{score[1]} ({Percent(score[0], score[1])}%)\n" +
             $"목표 {goal.Value}%: {target}점\n남은 점수: {left}점, 남은 횟수: {Attempts(left, (int)perAttempt.Value)}회";
     }
 }
