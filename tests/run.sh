@@ -1,11 +1,12 @@
 #!/bin/bash
 # Builds the program and drives its own modes as a user runs them.
+# A fixed X auth file: xvfb-run sometimes fails (exit 5) removing its own temporary one.
 cd "$(dirname "$0")/.." && dotnet build -nologo -v q || exit 1
 out=/tmp/tracker-out.txt pass=0 fail=0
 # expect NAME EXIT OUTPUT ARGS...: OUTPUT, if not empty, is what --read-image writes to $out.
 expect() {
     local name=$1 code=$2 text=$3; shift 3; rm -f $out
-    xvfb-run -a mono bin/Debug/net48/Program.exe "$@"; local got=$?
+    xvfb-run -a -f /tmp/tracker-xauth mono bin/Debug/net48/Program.exe "$@"; local got=$?
     if [ $got = $code ] && { [ -z "$text" ] || grep -q "$text" $out; }; then pass=$((pass + 1))
     else fail=$((fail + 1)); echo "FAIL: $name (exit $got)"; fi
 }
